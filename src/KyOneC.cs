@@ -33,10 +33,10 @@ namespace ObleRio
             {
                 get
                 {
-                    // Keys are matched in any case; a doubled quote inside a value stands for one.
+                    // Keys are matched in any case: "ws", "Ws" and "WS" are one key.
                     var v = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-                    foreach (Match m in Regex.Matches(Connect ?? "", "(\\w+)\\s*=\\s*(?:\"((?:[^\"]|\"\")*)\"|([^;]*))"))
-                        v[m.Groups[1].Value] = m.Groups[2].Success ? m.Groups[2].Value.Replace("\"\"", "\"") : m.Groups[3].Value.Trim();
+                    foreach (Match m in Regex.Matches(Connect ?? "", "(\\w+)=\"([^\"]*)\""))
+                        v[m.Groups[1].Value] = m.Groups[2].Value;
                     if (v.TryGetValue("File", out var file)) return "/F\"" + file + "\"";
                     if (v.TryGetValue("Srvr", out var srvr) && v.TryGetValue("Ref", out var r)) return "/S\"" + srvr + "\\" + r + "\"";
                     if (v.TryGetValue("ws", out var ws)) return "/WS\"" + ws + "\"";
