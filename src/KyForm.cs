@@ -255,8 +255,10 @@ namespace ObleRio
             // Same 62/38 red/yellow split as the header stripe, over a fixed 640 px width.
             sep.Paint += (s, e) =>
             {
-                e.Graphics.FillRectangle(new SolidBrush(Ky.Red), 0, 0, sep.Width * 62 / 100, 3);
-                e.Graphics.FillRectangle(new SolidBrush(Ky.Yellow), sep.Width * 62 / 100, 0, sep.Width, 3);
+                using (var redBrush = new SolidBrush(Ky.Red))
+                    e.Graphics.FillRectangle(redBrush, 0, 0, sep.Width * 62 / 100, 3);
+                using (var yellowBrush = new SolidBrush(Ky.Yellow))
+                    e.Graphics.FillRectangle(yellowBrush, sep.Width * 62 / 100, 0, sep.Width, 3);
             };
             col.Controls.Add(sep);
 

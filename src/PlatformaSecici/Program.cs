@@ -50,6 +50,8 @@ namespace ObleRio.PlatformaSecici
             top.Controls.Add(Ky.Btn("Yenilə", true, (s, e) => Load()));
             top.Controls.Add(Ky.Btn("Nümunə", false, (s, e) => Numune()));
             _thick.Margin = new Padding(14, 10, 0, 0);
+            // The mode switch is part of the command, so toggling it rebuilds the preview too.
+            _thick.CheckedChanged += (s, e) => BuildCmd();
             top.Controls.Add(_thick);
 
             // === Ikili panel: platformalar | bazalar

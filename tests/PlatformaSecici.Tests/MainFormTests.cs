@@ -240,6 +240,10 @@ namespace ObleRio.Tests
                 Click(f, "Əmri kopyala");
                 Assert.Equal(All(f).OfType<TextBox>().Single().Text, Clipboard.GetText());
                 Assert.Equal("Əmr kopyalandı.", f.Status);
+                // Ticking the mode switch without a new preview still copies the current command.
+                All(f).OfType<CheckBox>().Single().Checked = true;
+                Click(f, "Əmri kopyala");
+                Assert.Contains(" ENTERPRISE /RunModeThick /S", Clipboard.GetText());
             }
         }
 
