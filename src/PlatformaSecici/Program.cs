@@ -36,7 +36,7 @@ namespace ObleRio.PlatformaSecici
 
         public MainForm()
             : base("Platforma Seçici", "Quraşdırılmış 1C versiyaları ilə bazanı başlat",
-            "Kompüterdə quraşdırılmış bütün 1C:Enterprise platforma versiyalarını (Program Files\\1cv8) siyahılayır və seçdiyiniz bazanı məhz istədiyiniz versiya ilə başlatmağa imkan verir.\n\nBir neçə 1C versiyası yan-yana olanda faydalıdır: bazanı səhv (çox yeni) versiya ilə açıb konfiqurasiyanı qaldırmağın qarşısını alır. Başlatma əmri əvvəlcə önizləmə kimi göstərilir — siz təsdiqləyib işə salırsınız.")
+            AboutText)
         {
             // === Toolbar
             var top = new FlowLayoutPanel
