@@ -47,7 +47,7 @@ namespace ObleRio.PlatformaSecici
                 Padding = new Padding(0, 6, 0, 4)
             };
             // Re-reads platforms and bases from scratch and discards any sample data.
-            top.Controls.Add(Ky.Btn("Yenilə", true, (s, e) => Load()));
+            top.Controls.Add(Ky.Btn("Yenilə", true, (s, e) => LoadLists()));
             top.Controls.Add(Ky.Btn("Nümunə", false, (s, e) => Numune()));
             _thick.Margin = new Padding(14, 10, 0, 0);
             // The mode switch is part of the command, so toggling it rebuilds the preview too.
@@ -128,7 +128,7 @@ namespace ObleRio.PlatformaSecici
             Body.Controls.Add(bottom);
             Body.Controls.Add(top);
 
-            Load();
+            LoadLists();
         }
 
         private static Panel Cap(string t)
@@ -138,7 +138,7 @@ namespace ObleRio.PlatformaSecici
             return p;
         }
 
-        private void Load()
+        private void LoadLists()
         {
             try
             {
@@ -272,7 +272,7 @@ namespace ObleRio.PlatformaSecici
             foreach (var b in _bases)
             {
                 string arg = b.Arg ?? "";
-                // Unlike Load, anything that is neither "/F" nor "/S" is shown as "Veb" here.
+                // Unlike LoadLists, anything that is neither "/F" nor "/S" is shown as "Veb" here.
                 string tip = arg.StartsWith("/F") ? "Fayl" : arg.StartsWith("/S") ? "Server" : "Veb";
                 _base.Rows.Add(b.Name, tip, arg);
             }
