@@ -72,7 +72,7 @@ namespace ObleRio
                     string name = Path.GetFileName(d);
                     string exe = Path.Combine(d, "bin", "1cv8.exe");
                     // Folders such as "common" or "conf" are not versions.
-                    if (System.Version.TryParse(name, out var ver) && File.Exists(exe))
+                    if (Version.TryParse(name, out var ver) && File.Exists(exe))
                         found.Add(Tuple.Create(ver, new Platform { Version = name, Arch = root.Item2, Exe = exe }));
                 }
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
@@ -31,8 +32,8 @@ namespace ObleRio.PlatformaSecici
         /// Icra read the data by the current row's index, so rows must always be filled from these
         /// lists in the same order.
         /// </summary>
-        private System.Collections.Generic.List<KyOneC.Platform> _platforms = new System.Collections.Generic.List<KyOneC.Platform>();
-        private System.Collections.Generic.List<KyOneC.Base> _bases = new System.Collections.Generic.List<KyOneC.Base>();
+        private List<KyOneC.Platform> _platforms = new List<KyOneC.Platform>();
+        private List<KyOneC.Base> _bases = new List<KyOneC.Base>();
 
         public MainForm()
             : base("Platforma Seçici", "Quraşdırılmış 1C versiyaları ilə bazanı başlat",
@@ -253,13 +254,13 @@ namespace ObleRio.PlatformaSecici
         {
             // Replaces both lists with fixed sample data. The grids are refilled below, so rows
             // and lists stay parallel.
-            _platforms = new System.Collections.Generic.List<KyOneC.Platform>
+            _platforms = new List<KyOneC.Platform>
             {
                 new KyOneC.Platform { Version = "8.3.27.1486", Arch = "64-bit", Exe = @"C:\Program Files\1cv8\8.3.27.1486\bin\1cv8.exe" },
                 new KyOneC.Platform { Version = "8.3.24.1819", Arch = "64-bit", Exe = @"C:\Program Files\1cv8\8.3.24.1819\bin\1cv8.exe" },
                 new KyOneC.Platform { Version = "8.3.21.1644", Arch = "32-bit", Exe = @"C:\Program Files (x86)\1cv8\8.3.21.1644\bin\1cv8.exe" },
             };
-            _bases = new System.Collections.Generic.List<KyOneC.Base>
+            _bases = new List<KyOneC.Base>
             {
                 new KyOneC.Base { Name = "Ticarət (iş bazası)", Connect = "Srvr=\"SRV-1C\";Ref=\"ticaret\";" },
                 new KyOneC.Base { Name = "Mühasibatlıq", Connect = "Srvr=\"SRV-1C\";Ref=\"buhgalteriya\";" },
