@@ -284,9 +284,9 @@ namespace ObleRio
         /// <summary>
         /// Label factory: auto-sized, wrapped at width w, with the given font, colour and margin.
         /// </summary>
-        private static Label L(string t, Font p, Color c, int w, Padding m)
+        private static Label L(string t, Font f, Color c, int w, Padding m)
         {
-            return new Label { Text = t, Font = p, ForeColor = c, AutoSize = true, MaximumSize = new Size(w, 0), Margin = m };
+            return new Label { Text = t, Font = f, ForeColor = c, AutoSize = true, MaximumSize = new Size(w, 0), Margin = m };
         }
     }
 }
