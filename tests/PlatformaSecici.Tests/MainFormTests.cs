@@ -135,7 +135,7 @@ namespace ObleRio.Tests
         }
 
         [Fact]
-        public void J1_StartShowsTheBrandedWindow()
+        public void StartShowsTheBrandedWindow()
         {
             using (var f = Open())
             {
@@ -149,7 +149,7 @@ namespace ObleRio.Tests
         }
 
         [Fact]
-        public void J2_PlatformsNewestFirstAndYenileRereads()
+        public void PlatformsNewestFirstAndYenileRereads()
         {
             Tree();
             using (var f = Open())
@@ -164,7 +164,7 @@ namespace ObleRio.Tests
         }
 
         [Fact]
-        public void J3_BasesInFileOrderWithTypeAndArgument()
+        public void BasesInFileOrderWithTypeAndArgument()
         {
             Tree();
             using (var f = Open())
@@ -175,7 +175,7 @@ namespace ObleRio.Tests
         }
 
         [Fact]
-        public void J4_SampleDataWhenNothingIsFound()
+        public void SampleDataWhenNothingIsFound()
         {
             using (var f = Open())
             {
@@ -187,7 +187,7 @@ namespace ObleRio.Tests
         }
 
         [Fact]
-        public void J5_PreviewBuildsTheCommandForTheSelectedRows()
+        public void PreviewBuildsTheCommandForTheSelectedRows()
         {
             Tree();
             using (var f = Open())
@@ -206,7 +206,7 @@ namespace ObleRio.Tests
         }
 
         [Fact]
-        public void J6_IcraStartsTheSelectedPlatform()
+        public void IcraStartsTheSelectedPlatform()
         {
             Tree();
             using (var f = Open())
@@ -222,7 +222,7 @@ namespace ObleRio.Tests
         }
 
         [Fact]
-        public void J6_IcraWithSampleDataStartsNothing()
+        public void IcraWithSampleDataStartsNothing()
         {
             using (var f = Open())
             {
@@ -233,7 +233,7 @@ namespace ObleRio.Tests
         }
 
         [Fact]
-        public void J7_CopyPutsTheCommandOnTheClipboard()
+        public void CopyPutsTheCommandOnTheClipboard()
         {
             using (var f = Open())
             {
@@ -248,7 +248,7 @@ namespace ObleRio.Tests
         }
 
         [Fact]
-        public void J8_AboutOpensFromTheButtonAndF1()
+        public void AboutOpensFromTheButtonAndF1()
         {
             using (var f = Open())
             {
@@ -268,7 +268,7 @@ namespace ObleRio.Tests
         }
 
         [Fact]
-        public void J9_SiteLinkOpensTheBrowser()
+        public void SiteLinkOpensTheBrowser()
         {
             string path = Environment.GetEnvironmentVariable("PATH");
             Environment.SetEnvironmentVariable("PATH", Stubs + Path.PathSeparator + path);
@@ -289,7 +289,7 @@ namespace ObleRio.Tests
         }
 
         [Fact]
-        public void J10_ShotWritesThePictureOfTheWindowAndExits()
+        public void ShotWritesThePictureOfTheWindowAndExits()
         {
             string png = Path.Combine(_dir, "shot.png");
             var p = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PlatformaSecici.exe") + "\" \"--kyshot=" + png + "\"") { UseShellExecute = false });
