@@ -214,10 +214,12 @@ namespace ObleRio.Tests
                 string exe = Path.Combine(_dir, "pf", "1cv8", "8.3.22.1709", "bin", "1cv8.exe");
                 Click(f, "İcra et");
                 Assert.Equal("1C başladıldı: 8.3.22.1709", f.Status);
+                // The client gets its arguments split as a program's argv, so the quotes are gone.
+                // The first start is waited for, as two clients may log in either order.
+                Assert.Equal(new[] { exe + " ENTERPRISE /FD:\\Bazalar\\ticaret" }, Log(1));
                 All(f).OfType<CheckBox>().Single().Checked = true;
                 Click(f, "İcra et");
-                // The client gets its arguments split as a program's argv, so the quotes are gone.
-                Assert.Equal(new[] { exe + " ENTERPRISE /FD:\\Bazalar\\ticaret", exe + " ENTERPRISE /RunModeThick /FD:\\Bazalar\\ticaret" }, Log(2));
+                Assert.Equal(exe + " ENTERPRISE /RunModeThick /FD:\\Bazalar\\ticaret", Log(2).Last());
             }
         }
 
